@@ -100,5 +100,28 @@ namespace Tests
             Assert.Equal(new[] { new[] { "x", "y,z" } }, Rows(file.GetTable("a,b\nx,\"y,z\"", true)));
             Assert.Null(file.GetTable("", false));
         }
+
+        [Theory]
+        [InlineData(".xls")]
+        [InlineData(".xlsx")]
+        public void ExcelFileWritesAndReadsBack(string extension)
+        {
+            var dt = new DataTable("名单");
+            dt.Columns.Add("姓名");
+            dt.Columns.Add("城市");
+            dt.Rows.Add("张三", "北京");
+            dt.Rows.Add("李四", "上海");
+            var file = BravaraTableFile.GetNew(TempFile(extension));
+            file.WriteToFile(dt, true);
+
+            var back = file.GetTable(true);
+            Assert.Equal(new[] { "姓名", "城市" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(Rows(dt), Rows(back));
+
+            dt.Rows[0][1] = "";
+            file.WriteToFile(dt, false);
+            Assert.Equal("列名不能为空.", Assert.Throws<Exception>(() => file.GetTable(true)).Message);
+            File.Delete(file.TableFile);
+        }
     }
 }

@@ -20,7 +20,6 @@ namespace Tests
                 RedirectStandardOutput = true,
                 StandardOutputEncoding = Encoding.UTF8,
             };
-            info.EnvironmentVariables["LANG"] = "C.UTF-8";
             var process = new Process { StartInfo = info };
             process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
             process.Start();

@@ -51,7 +51,7 @@ namespace LumiSoft.Net.MIME
 
     public class MIME_h_ContentType
     {
-        public string TypeWithSubtype { get; }
+        internal string TypeWithSubtype { get; }
         public string Param_Boundary { get; set; }
 
         public MIME_h_ContentType(string mediaType)
@@ -151,8 +151,8 @@ namespace LumiSoft.Net.Mail
 {
     public class Mail_t_Mailbox
     {
-        public string DisplayName { get; }
-        public string Address { get; }
+        internal string DisplayName { get; }
+        internal string Address { get; }
 
         public Mail_t_Mailbox(string displayName, string address)
         {

@@ -24,12 +24,10 @@ namespace System.Data.OleDb
 
     public class OleDbParameter
     {
-        public string ParameterName { get; set; }
-        public object Value { get; set; }
+        internal object Value { get; }
 
         public OleDbParameter(string name, object value)
         {
-            ParameterName = name;
             Value = value;
         }
     }

@@ -19,6 +19,7 @@ namespace Tests
                 Assert.DoesNotContain("=", s);
             }
             Assert.Equal(text, SymmetryCrypt.Dec_Pass(byDefault));
+            Assert.Equal(text, SymmetryCrypt.Dec_Pass(byDefault, "key from App.config"));
             Assert.Equal("abc", SymmetryCrypt.Dec_Pass(byKey, "密钥"));
             Assert.NotEqual("abc", SymmetryCrypt.Dec_Pass(byKey, "other"));
         }

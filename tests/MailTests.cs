@@ -39,6 +39,7 @@ namespace Tests
             var ms = new MemoryStream();
             NewMessage(path).ToMessage().ToStream(ms, new MIME_Encoding_EncodedWord(MIME_EncodedWordEncoding.B, Encoding.UTF8), Encoding.UTF8);
             File.Delete(path);
+            Assert.Throws<System.Net.WebException>(() => NewMessage(path).ToMessage());
             ms.Position = 0;
             var parsed = MimeMessage.Load(ms);
 
@@ -57,12 +58,14 @@ namespace Tests
             Assert.Equal(data, content.ToArray());
         }
 
-        [Fact]
-        public void SendMailDeliversBothKindsOfMessage()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SendMailDeliversBothKindsOfMessage(bool isAuth)
         {
             using (var server = new LoopbackSmtpServer())
             {
-                var smtp = new BravaraSmtp("127.0.0.1", server.Port, false, "user", "secret");
+                var smtp = new BravaraSmtp("127.0.0.1", server.Port, false, "user", "secret") { IsAuth = isAuth };
                 smtp.SendMail(NewMessage(null));
                 var netMessage = new System.Net.Mail.MailMessage("net@example.com", "to1@example.com", "net subject", "body");
                 netMessage.CC.Add("cc@example.com");
@@ -70,12 +73,12 @@ namespace Tests
 
                 Assert.Equal(2, server.Received.Count);
                 var first = server.Received[0];
-                Assert.Equal("\0user\0secret", first.Auth);
+                Assert.Equal(isAuth ? "\0user\0secret" : null, first.Auth);
                 Assert.Equal("from@example.com", first.From);
                 Assert.Equal(new[] { "to1@example.com", "to2@example.com", "cc@example.com" }, first.To);
                 Assert.Equal("主题 subject", MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(first.Data))).Subject);
                 var second = server.Received[1];
-                Assert.Equal("\0user\0secret", second.Auth);
+                Assert.Equal(isAuth ? "\0user\0secret" : null, second.Auth);
                 Assert.Equal("net@example.com", second.From);
                 Assert.Equal(new[] { "to1@example.com", "cc@example.com" }, second.To);
                 Assert.Equal("net subject", MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(second.Data))).Subject);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -39,9 +40,9 @@ namespace Tests
         [Fact]
         public void DictionaryPostArrivesAsFormData()
         {
-            var param = new Dictionary<string, string> { { "a", "1" }, { "b", "二" } };
-            string result = Post((body, response) => "got " + body, url => new WebPost().PostWebRequest(url, param));
-            Assert.Equal("got a=1&b=二", result);
+            var param = new Dictionary<string, string> { { "a", "1&b=2" }, { "b", "二 +" } };
+            string body = Post((sent, response) => sent, url => new WebPost().PostWebRequest(url, param));
+            Assert.Equal(param, body.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => WebUtility.UrlDecode(p[1])));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;
+using System.Configuration;
 
 namespace BrideRia
 {
@@ -13,7 +14,7 @@ namespace BrideRia
 
         public enum SymmetryProvEnum : int { DES, RC2, Rijndael };
 
-        public static string DefaultKey = "CHANGE_ME_DEFAULT_KEY";
+        public static string DefaultKey = ConfigurationManager.AppSettings["SymmetryCrypt.DefaultKey"] ?? "CHANGE_ME_DEFAULT_KEY";
         /// <summary>
         /// 用npgmis的密钥串加密
         /// </summary>

@@ -33,7 +33,7 @@ namespace BrideRia
             foreach (var key in dic_Param.Keys)
             {
                 var val = dic_Param[key];
-                list.Add(key + "=" + val);
+                list.Add(key + "=" + WebUtility.UrlEncode(val));
             }
             string paramData = string.Join("&", list);
             return PostWebRequest(postUrl, paramData);
@@ -130,13 +130,15 @@ namespace BrideRia
                     stream.Close();
 
                     //接收url返回的信息
-                    HttpWebResponse webresp = (HttpWebResponse)webreq.GetResponse();
-                    StreamReader reader = new StreamReader(webresp.GetResponseStream(), Encoding.UTF8);
-                    result = reader.ReadToEnd();
+                    using (HttpWebResponse webresp = (HttpWebResponse)webreq.GetResponse())
+                    using (StreamReader reader = new StreamReader(webresp.GetResponseStream(), Encoding.UTF8))
+                    {
+                        result = reader.ReadToEnd();
 
-                    //close
-                    reader.Close();
-                    webresp.Close();
+                        //close
+                        reader.Close();
+                        webresp.Close();
+                    }
                     stream.Close();
                 }
 

@@ -107,6 +107,7 @@ namespace BrideRia {
                 msg.ReplyTo.Add(mailbox);
             }
             if (IsReceipt) {
+                msg.DispositionNotificationTo = new Mail_t_MailboxList();
                 if (!string.IsNullOrWhiteSpace(Reply))
                     msg.DispositionNotificationTo.Add(new Mail_t_Mailbox(Reply, Reply));
                 else
@@ -140,15 +141,16 @@ namespace BrideRia {
             body2_1.SetText(MIME_TransferEncodings.QuotedPrintable, Encoding.UTF8, HtmlBody);
             alternative.BodyParts.Add(entity2);
 
-            WebClient downloader = new WebClient();
-            foreach (BravaraMailAttachment attach in AttachmentList) {
-                try {
-                    byte[] data = downloader.DownloadData(attach.FileFullPathName);
-                    using (MemoryStream ms = new MemoryStream(data)) {
-                        body1.BodyParts.Add(Mail_Message.CreateAttachment(ms, attach.FileName));
+            using (WebClient downloader = new WebClient()) {
+                foreach (BravaraMailAttachment attach in AttachmentList) {
+                    try {
+                        byte[] data = downloader.DownloadData(attach.FileFullPathName);
+                        using (MemoryStream ms = new MemoryStream(data)) {
+                            body1.BodyParts.Add(Mail_Message.CreateAttachment(ms, attach.FileName));
+                        }
+                    } catch (Exception) {
+                        throw;
                     }
-                } catch (Exception) {
-
                 }
             }
             return msg;
@@ -205,7 +207,8 @@ namespace BrideRia {
                 mailClient.EhloHelo(SmtpServer);
 
                 AUTH_SASL_Client_Plain auth = new AUTH_SASL_Client_Plain(UserName, Password);
-                mailClient.Auth(auth);
+                if (IsAuth)
+                    mailClient.Auth(auth);
                 mailClient.MailFrom(msg.From.Address, -1);
                 foreach (MailAddress addr in msg.ToList) {
                     mailClient.RcptTo(addr.Address);
@@ -245,7 +248,8 @@ namespace BrideRia {
                 mailClient.EhloHelo(SmtpServer);
 
                 AUTH_SASL_Client_Plain auth = new AUTH_SASL_Client_Plain(UserName, Password);
-                mailClient.Auth(auth);
+                if (IsAuth)
+                    mailClient.Auth(auth);
                 mailClient.MailFrom(msg.From.Address, -1);
                 foreach (System.Net.Mail.MailAddress msgTo in msg.To) {
                     mailClient.RcptTo(msgTo.Address);

@@ -175,7 +175,7 @@ namespace LumiSoft.Net.Mail
         public Mail_t_AddressList To { get; set; }
         public Mail_t_AddressList Cc { get; set; }
         public Mail_t_AddressList ReplyTo { get; set; }
-        public Mail_t_MailboxList DispositionNotificationTo { get; } = new Mail_t_MailboxList();
+        public Mail_t_MailboxList DispositionNotificationTo { get; set; }
         public MIME_b Body { get; set; }
 
         /// <summary>The stream is disposed by the caller right after, so the bytes are copied.</summary>
@@ -198,7 +198,7 @@ namespace LumiSoft.Net.Mail
             AddAll(message.To, To);
             AddAll(message.Cc, Cc);
             AddAll(message.ReplyTo, ReplyTo);
-            if (DispositionNotificationTo.Count > 0)
+            if (DispositionNotificationTo != null)
             {
                 var list = new InternetAddressList();
                 AddAll(list, DispositionNotificationTo);

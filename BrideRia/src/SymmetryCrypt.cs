@@ -133,11 +133,11 @@ namespace BrideRia
         {
             mobjCryptoService.GenerateIV();
             byte[] bytTemp = mobjCryptoService.IV;
-            int KeyLength = bytTemp.Length;
-            if (strIV.Length > KeyLength)
-                strIV = strIV.Substring(0, KeyLength);
-            else if (strIV.Length < KeyLength)
-                strIV = strIV.PadRight(KeyLength, ' ');
+            int IVLength = bytTemp.Length;
+            if (strIV.Length > IVLength)
+                strIV = strIV.Substring(0, IVLength);
+            else if (strIV.Length < IVLength)
+                strIV = strIV.PadRight(IVLength, ' ');
             return ASCIIEncoding.ASCII.GetBytes(strIV);
         }
 
@@ -175,8 +175,8 @@ namespace BrideRia
                 MemoryStream ms = new MemoryStream(bytIn, 0, bytIn.Length);
                 mobjCryptoService.Key = GetSecretKey(Key);
                 mobjCryptoService.IV = GetInitIV(Key);
-                ICryptoTransform encrypto = mobjCryptoService.CreateDecryptor();
-                CryptoStream cs = new CryptoStream(ms, encrypto, CryptoStreamMode.Read);
+                ICryptoTransform decrypto = mobjCryptoService.CreateDecryptor();
+                CryptoStream cs = new CryptoStream(ms, decrypto, CryptoStreamMode.Read);
                 StreamReader sr = new StreamReader(cs);
                 return sr.ReadToEnd();
             }

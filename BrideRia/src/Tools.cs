@@ -81,14 +81,14 @@ namespace BrideRia {
         /// <summary>
         /// 转成Mail_Message
         /// </summary>
-        public LumiSoft.Net.Mail.Mail_Message ToMessage() {
+        public Mail_Message ToMessage() {
             Mail_Message msg = new Mail_Message();
             msg.MimeVersion = "1.0";
             msg.MessageID = MIME_Utils.CreateMessageID();
             msg.Date = DateTime.Now;
             msg.Subject = this.Subject;
-            msg.From = new LumiSoft.Net.Mail.Mail_t_MailboxList();
-            msg.From.Add(new LumiSoft.Net.Mail.Mail_t_Mailbox(From.DisplayName, From.Address));
+            msg.From = new Mail_t_MailboxList();
+            msg.From.Add(new Mail_t_Mailbox(From.DisplayName, From.Address));
 
             msg.To = new Mail_t_AddressList();
             foreach (MailAddress addr in this.ToList) {
@@ -143,13 +143,9 @@ namespace BrideRia {
 
             using (WebClient downloader = new WebClient()) {
                 foreach (BravaraMailAttachment attach in AttachmentList) {
-                    try {
-                        byte[] data = downloader.DownloadData(attach.FileFullPathName);
-                        using (MemoryStream ms = new MemoryStream(data)) {
-                            body1.BodyParts.Add(Mail_Message.CreateAttachment(ms, attach.FileName));
-                        }
-                    } catch (Exception) {
-                        throw;
+                    byte[] data = downloader.DownloadData(attach.FileFullPathName);
+                    using (MemoryStream ms = new MemoryStream(data)) {
+                        body1.BodyParts.Add(Mail_Message.CreateAttachment(ms, attach.FileName));
                     }
                 }
             }
@@ -287,12 +283,12 @@ namespace BrideRia {
         }
 
         public byte[] UnZipToBytes(byte[] inputBytes) {
-            MemoryStream outstream = new MemoryStream(inputBytes);
-            ZipInputStream zipstream = new ZipInputStream(outstream);
+            MemoryStream instream = new MemoryStream(inputBytes);
+            ZipInputStream zipstream = new ZipInputStream(instream);
             int length = int.Parse(zipstream.GetNextEntry().Name);
-            byte[] xbyets = new byte[length];
-            length = zipstream.Read(xbyets, 0, length);
-            return xbyets;
+            byte[] bytes = new byte[length];
+            length = zipstream.Read(bytes, 0, length);
+            return bytes;
         }
     }
 

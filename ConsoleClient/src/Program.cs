@@ -16,8 +16,7 @@ namespace ConsoleClient
             ChannelServices.RegisterChannel(channel, false);
             // GetObject returns a proxy without contacting the server; the first failure shows up
             // at Say.
-            IShare 
-service = (IShare)Activator.GetObject(typeof(IShare), "http://localhost:8080/King");//创建类型为IShare的对象，这个对象的实例保存在http://localhost:8080/King上面。
+            IShare service = (IShare)Activator.GetObject(typeof(IShare), "http://localhost:8080/King");//创建类型为IShare的对象，这个对象的实例保存在http://localhost:8080/King上面。
             Console.WriteLine("客户端已启动，输入exit退出客户端");
             var msg = Console.ReadLine();
             // A null from ReadLine means input ended, as when stdin is redirected or closed;
